@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
-using ReflectionStudio.Core.Configuration;
 
 
 using System.Data;

@@ -7,7 +7,6 @@ using System.Data.OracleClient;
 using System.Data;
 using ReflectionStudio.Core.Events;
 using ReflectionStudio.Core.Database;
-using ReflectionStudio.Core.XmlLanguage;
 
 namespace WPFExcelReport
 {

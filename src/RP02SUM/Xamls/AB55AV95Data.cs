@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OracleClient;
 using System.Text;
-using WPFExcelReport.Data_Collectors;
 
 namespace WPFExcelReport
 {

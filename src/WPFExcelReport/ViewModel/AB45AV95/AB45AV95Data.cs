@@ -6,9 +6,7 @@ using System.Data.OracleClient;
 using System.Diagnostics;
 using System.Text;
 using System.Windows.Threading;
-using ReflectionStudio.Core.Controls;
 using ReflectionStudio.Core.Database;
-using ReflectionStudio.Core.Documents;
 using ReflectionStudio.Core.Events;
 using System.Data.OleDb;
 
