@@ -609,10 +609,10 @@ namespace WPFExcelReport
                         ABPAUFART = drOrder["ABPAUFART"].ToString().Trim();
                         orderKey = drOrder["ABPAUFKRS"].ToString() + "-" + drOrder["ABPAUFLFD"].ToString() + "-" + drOrder["ABPAUFPOS"].ToString();
                         producer = drOrder["EXTPRODUCER"].ToString();
+                        currentProducer = producer;
                         if (!WPRODUCER.Contains(producer + ";"))
                         {
                             WPRODUCER = WPRODUCER + producer + ";";
-                            currentProducer = producer;
                         }
                         ABPEALFM = Convert.ToDouble(drOrder["ABPEALFM"]);
                         ABPWVDAT = Convert.ToDouble(drOrder["ABPWVDAT"].ToString());
