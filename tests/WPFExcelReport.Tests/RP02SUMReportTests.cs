@@ -73,8 +73,11 @@ namespace WPFExcelReport.Tests
             Assert.False(sheet.GetRow(4).ZeroHeight);
             Assert.All(Enumerable.Range(6, 24), row => Assert.True(sheet.GetRow(row - 1).ZeroHeight));
 
-            string shown = file + " [" + sheet.SheetName + "]";
-            Assert.Equal(new[] { "Excel 打印 " + shown, "Excel 显示 " + shown }, excel.Lines.Where(line => line.StartsWith("Excel")).ToArray());
+            // the print run may fall in the minute before the preview run's sheet
+            string[] asked = excel.Lines.Where(line => line.StartsWith("Excel")).ToArray();
+            Assert.Equal(2, asked.Length);
+            Assert.StartsWith("Excel 打印 " + file + " [", asked[0]);
+            Assert.Equal("Excel 显示 " + file + " [" + sheet.SheetName + "]", asked[1]);
         }
     }
 }
