@@ -18,12 +18,13 @@ namespace Microsoft.Office.Interop.Excel
             set
             {
                 blnVisible = value;
+                if (!value)
+                {
+                    return;
+                }
                 foreach (Workbook workbook in listWorkbooks)
                 {
-                    if (value)
-                    {
-                        Trace.WriteLine("Excel 显示 " + workbook.Describe());
-                    }
+                    Trace.WriteLine("Excel 显示 " + workbook.Describe());
                 }
             }
         }
