@@ -203,7 +203,6 @@ namespace WPFExcelReport
                 {
                     dtABPOS = dsABPOS.Tables[0];
                     dtABPOS.TableName = "ABPOS";
-                    setData.Merge(dtABPOS);
                     Queue queue = new Queue();
                     queue.Enqueue("ABPSOLLMENGE1");
                     queue.Enqueue("ABPRESMGE");
@@ -211,6 +210,7 @@ namespace WPFExcelReport
                     Queue queue2 = new Queue();
                     queue2.Enqueue("GMETER");
                     DivideBy1000(dtABPOS, queue2);
+                    setData.Merge(dtABPOS);
                     int i = 1;
                     foreach (DataRow drABPOS in setData.ABPOS.Rows)
                     {

@@ -101,7 +101,8 @@ namespace WPFExcelReport.Tests
 
             Assert.Equal("红|柔软|1000|5|150", string.Join("|", byLFD["ABPFARBE"], byLFD["ABPBESCHICH"], byLFD["ABPSOLLMENGE1"], byLFD["ABPRESMGE"], byLFD["GMETER"]));
             Assert.Equal("1000|150", byLot["ABPSOLLMENGE1"] + "|" + byLot["GMETER"]);
-            Assert.Equal("LOT1|柔软", setData.ABPOS.Rows[0]["ABPLOT"] + "|" + setData.ABPOS.Rows[0]["ABPBESCHICH"]);
+            // the caller's data set gets the amounts already divided
+            Assert.Equal("LOT1|柔软|1000", setData.ABPOS.Rows[0]["ABPLOT"] + "|" + setData.ABPOS.Rows[0]["ABPBESCHICH"] + "|" + setData.ABPOS.Rows[0]["ABPSOLLMENGE1"]);
         }
 
         [Fact]
@@ -153,6 +154,8 @@ namespace WPFExcelReport.Tests
             Assert.Equal("11|上海纺织|1000|218.7", string.Join("|", dwABPOS["VKPAUFKRS"], dwABPOS["KDKUNDNA"], dwABPOS["VKPMENGE1"], dwABPOS["ABARESQTY"]));
             Assert.Equal("整理厂|柔软", dwABPOS["FPRODUCER"] + "|" + dwABPOS["FFINISH"]);
             Assert.Equal("55-000501-001|浆纱厂|漂白|1200|4|600|2", string.Join("|", dwABPOS["VWORDERNUM"], dwABPOS["SPRODUCER"], dwABPOS["VWFARBE"], dwABPOS["SBEAMLENG"], dwABPOS["SBEAMNO"], dwABPOS["BEAMALENG"], dwABPOS["ABEAMNO"]));
+            // the beams of the warping order: sizing finished (BABEW 13) and their batch
+            Assert.Equal("20261204|缸1", dwABPOS["SENDDATE"] + "|" + dwABPOS["SIZEBATCHNO"]);
             Assert.Equal("一厂|W1001201|20261201", string.Join("|", dwABPOS["GPRODUCER"], dwABPOS["GLOOMNUM"], dwABPOS["GSTARTDATE"]));
             Assert.Equal("共1色纬纱，其中WY1.01.黑总需求100kg,已留位20kg,已发纱50kg,已消耗40kg.待料@30kg", dwABPOS["GWEFTINFO"]);
             Assert.Equal("WY1.01.黑.剩余纱线：10", dwABPOS["WEFTYARNSTATUS"]);

@@ -550,12 +550,12 @@ namespace WPFExcelReport
                 OracleCommand Command = OracleDB.CreateCommand();
                 String sSQL = " SELECT BBWERTDAT,BMBEM,BBBS FROM BABEW W "
                              + " LEFT JOIN BABST ON BMBAUMKRS=BBBAUMKRS AND BMBAUMLFD=BBBAUMLFD "
-                               + "  WHERE BBBS IN ('13','21')  AND BBBAUMKRS||BBBAUMLFD=:SBEAMNO";
+                               + "  WHERE BBBS IN ('13','21')  AND INSTR(:VWORDERNUM,BMAUFKRS||'-'||BMAUFLFD||'-'||BMAUFPOS)>0";
 
 
                 Command.CommandText = sSQL;
 
-                Command.Parameters.Add("SBEAMNO", OracleType.NVarChar).Value = dwABPOS["SBEAMNO"].ToString();
+                Command.Parameters.Add("VWORDERNUM", OracleType.NVarChar).Value = dwABPOS["VWORDERNUM"].ToString();
 
 
 
