@@ -118,6 +118,10 @@ namespace WPFExcelReport.Tests
 
             data.BuildABPOS(dwABPOS);
             Assert.Equal("20261101|A1;B1;C1|一厂|ART1-R01-01|GA1;", string.Join("|", dwABPOS["VKPNEUDAT"], dwABPOS["STDBATCHNO"], dwABPOS["GPRODUCER"], dwABPOS["ARTICLE"], dwABPOS["REMARK"]));
+
+            // a running number past 32767 is still an order
+            db.Run("UPDATE ABPOS SET ABPAUFLFD='050001' WHERE ABPAUFKRS='55'; UPDATE ABFOLGE SET ABFAUFLFD='050001' WHERE ABFAUFKRS='55';");
+            Assert.Equal("55-50001-1", data.LoadABPOS(Order(setUI, "55", "050001", "")).Tables["ABPOS"].Rows[0]["VWORDERNUM"]);
         }
 
         [Fact]

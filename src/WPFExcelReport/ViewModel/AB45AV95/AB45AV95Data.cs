@@ -125,7 +125,7 @@ namespace WPFExcelReport
 
 
                         dwData["VWORDERNUM"] = dwData["ABPAUFKRS"].ToString() + "-"
-                            + Convert.ToInt16(dwData["ABPAUFLFD"].ToString()) + "-"
+                            + Convert.ToInt32(dwData["ABPAUFLFD"].ToString()) + "-"
                             + Convert.ToInt16(dwData["ABPAUFPOS"].ToString());
                         dwData["ARTICLE"] = dwData["ABPART"].ToString().Trim() + "-"
                             + dwData["ABPFARBE"].ToString().Trim() + "-"
