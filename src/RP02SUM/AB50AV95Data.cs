@@ -139,7 +139,7 @@ namespace WPFExcelReport
                            sYarnUsageLine = dr["MUQUANTITY"].ToString().Trim();
                            sYARNUSAGE += "纬纱:" + sYarnUsageLine + ";";
                            sYarnUsageLine = dr["TPRODUCER"].ToString().Trim() + ";";
-                           if (!sGPRODUCER.Contains(sYarnUsageLine) && sYarnUsageLine !=";" )
+                           if (!(";" + sGPRODUCER).Contains(";" + sYarnUsageLine) && sYarnUsageLine !=";" )
                                sGPRODUCER += sYarnUsageLine;
 
                         }    
@@ -148,7 +148,7 @@ namespace WPFExcelReport
                            sYarnUsageLine = dr["MUQUANTITY"].ToString().Trim();
                            sYARNUSAGE += "经纱:" + sYarnUsageLine + ";";
                                     sYarnUsageLine = dr["TPRODUCER"].ToString().Trim() + ";";
-                           if( !sSPODUCER.Contains(sYarnUsageLine) && sYarnUsageLine !=";" )
+                           if( !(";" + sSPODUCER).Contains(";" + sYarnUsageLine) && sYarnUsageLine !=";" )
                                sSPODUCER += sYarnUsageLine;
 
                        }
@@ -344,7 +344,7 @@ namespace WPFExcelReport
                        dr["LSNAME1"] = value;
 
                        sABFLIEFNR = value + ";";
-                       if (!sPRODUCER.Contains(sABFLIEFNR) && sABFLIEFNR !=";" )
+                       if (!(";" + sPRODUCER).Contains(";" + sABFLIEFNR) && sABFLIEFNR !=";" )
                            sPRODUCER += sABFLIEFNR;
 
 

@@ -302,7 +302,7 @@ namespace WPFExcelReport
                         string afterconver = Encoding.GetEncoding("gb2312").GetString(sb_zh);
                         drABPOS["LSNAME1"] = afterconver;
                         strProducer = afterconver + ";";
-                        if (!gwbproducers.Contains(strProducer))
+                        if (!(";" + gwbproducers).Contains(";" + strProducer))
                         {
                             gwbproducers = gwbproducers + strProducer;
                         }
@@ -429,13 +429,13 @@ namespace WPFExcelReport
                         GISSUEDATE = drABPOS["GISSUEDATE"].ToString().Trim();
                         GMETER = Convert.ToDecimal(drABPOS["GMETER"].ToString().Trim());
                         GPCNUM = Convert.ToDecimal(drABPOS["GPCNUM"].ToString().Trim());
-                        if (!SIZEBATCHNO.Contains(tempBDPart))
+                        if (!(";" + SIZEBATCHNO).Contains(";" + tempBDPart + ";") && tempBDPart != "")
                         {
                             SIZEBATCHNO = SIZEBATCHNO + tempBDPart + ";";
                             tempGISSUEDATE = GISSUEDATE;
-                            iGMETER = iGMETER + GMETER;
-                            iGPCNUM = iGPCNUM + GPCNUM;
                         }
+                        iGMETER = iGMETER + GMETER;
+                        iGPCNUM = iGPCNUM + GPCNUM;
                     }
                     SIZEBATCHNO += "***";
                     SIZEBATCHNO = SIZEBATCHNO.Replace(";***", "");
@@ -550,7 +550,7 @@ namespace WPFExcelReport
                         drABPOS[strColumn] = afterconver;
                         string strProducer = "";
                         strProducer = afterconver + ";";
-                        if (!fproduces.Contains(strProducer))
+                        if (!(";" + fproduces).Contains(";" + strProducer))
                         {
                             fproduces = fproduces + strProducer;
                         }
@@ -610,7 +610,7 @@ namespace WPFExcelReport
                         orderKey = drOrder["ABPAUFKRS"].ToString() + "-" + drOrder["ABPAUFLFD"].ToString() + "-" + drOrder["ABPAUFPOS"].ToString();
                         producer = drOrder["EXTPRODUCER"].ToString();
                         currentProducer = producer;
-                        if (!WPRODUCER.Contains(producer + ";"))
+                        if (!(";" + WPRODUCER).Contains(";" + producer + ";"))
                         {
                             WPRODUCER = WPRODUCER + producer + ";";
                         }

@@ -378,7 +378,7 @@ namespace WPFExcelReport
                         }
 
                         strTemp = dwTemp["SPRODUCER"].ToString().Trim() + ";";
-                        if (!strSPRODUCER.Contains(strTemp) && strTemp != ";")
+                        if (!(";" + strSPRODUCER).Contains(";" + strTemp) && strTemp != ";")
                         {
                             strSPRODUCER += strTemp;
                         }
@@ -487,7 +487,7 @@ namespace WPFExcelReport
                             }
 
                             strTemp = dwREORDER["EXTPRODUCER"].ToString();
-                            if (!strProducer.Contains(strTemp + ";"))
+                            if (!(";" + strProducer).Contains(";" + strTemp + ";"))
                             {
                                 strProducer = strProducer + strTemp + ";";
                             }
@@ -600,7 +600,7 @@ namespace WPFExcelReport
 
 
                         strTemp = dwTemp["BMBEM"].ToString().Trim() + ";";
-                        if (!strSizeBatchNO.Contains(strTemp) && strTemp != ";")
+                        if (!(";" + strSizeBatchNO).Contains(";" + strTemp) && strTemp != ";")
                         {
                             strSizeBatchNO += strTemp;
                         }
@@ -844,7 +844,7 @@ namespace WPFExcelReport
                         dwTemp["LSNAME1"] = sDec;
 
                         strTemp = dwTemp["LSNAME1"].ToString().Trim() + ";";
-                        if (!strPRODUCER.Contains(strTemp) && strTemp != ";")
+                        if (!(";" + strPRODUCER).Contains(";" + strTemp) && strTemp != ";")
                         {
                             strPRODUCER += strTemp;
                         }

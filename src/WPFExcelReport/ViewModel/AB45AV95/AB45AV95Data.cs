@@ -259,7 +259,7 @@ namespace WPFExcelReport
                         dwData[columnname] = strvalue;
 
                         strvalue1 = strvalue + ";";
-                        if (!strvalue2.Contains(strvalue1) && strvalue1 != ";") strvalue2 += strvalue1;
+                        if (!(";" + strvalue2).Contains(";" + strvalue1) && strvalue1 != ";") strvalue2 += strvalue1;
 
                         dwABPOS["ARTICLE"] = dwData["ABPART"].ToString().Trim() + "-"
                             + dwData["ABPFARBE"].ToString().Trim() + "-"
