@@ -39,7 +39,7 @@ namespace WPFExcelReport.Tests
             setUI.Merge(wbOrder);
             LineListener excel = new LineListener();
             Trace.Listeners.Add(excel);
-            string file = ExcelAgent.MapPath(@"Planning\织造\WB" + DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day + ".xls");
+            string file = ExcelAgent.MapPath(@"Planning\织造\WB" + DateTime.Now.ToString("yyyyMMdd") + ".xls");
             File.Delete(file);
 
             foreach (string printType in new[] { "JustExcel", "DirectPrint", "OpenExcel" })

@@ -192,7 +192,7 @@ namespace WPFExcelReport
             exAgent.Company = strCompany;
             exAgent.strExcelFile = strExcelFile;
 
-            string strXlsPath = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString();
+            string strXlsPath = DateTime.Now.ToString("yyyyMMdd");
             swFile = "Planning\\织造\\WB" + strXlsPath + ".xls";
             swWorkSheet = DateTime.Now.ToShortTimeString().Replace(":", "");
             exAgent.CreateNewSheet(swFile, spName, swWorkSheet, "", "");

@@ -759,6 +759,7 @@ namespace WPFExcelReport
 
                     }
 
+                    dwABPOS["WFAENDDATE"] = dabpwevedat;
                     strWEFTINFO += "***";
                     strWEFTINFO = strWEFTINFO.Replace(";***", "");
                     strWEFTINFO = strWEFTINFO.Replace("***", "");

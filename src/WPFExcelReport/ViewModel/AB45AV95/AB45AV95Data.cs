@@ -370,7 +370,7 @@ namespace WPFExcelReport
                     }
 
                     dwABPOS["REMARK"] = remark;
-
+                    setABPOSData.Merge(setData);
 
                 }
             }
@@ -493,7 +493,7 @@ namespace WPFExcelReport
                     if (dwABPOS.Table.Columns.Contains("VWBEAMDIFF"))
                     {
                         dwABPOS["VWBEAMDIFF"] = Math.Round(tempqty - BEAMALENGTH, 1);
-                        dwABPOS["VWBEAMDIFPEC"] = Math.Round(100 * (tempqty - BEAMALENGTH) / tempqty, 2);
+                        dwABPOS["VWBEAMDIFPEC"] = tempqty == 0 ? 0 : Math.Round(100 * (tempqty - BEAMALENGTH) / tempqty, 2);
                     }
 
                     dwABPOS["BEAMALENG"] = BEAMALENGTH;
