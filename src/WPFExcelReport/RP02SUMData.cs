@@ -9,8 +9,6 @@ namespace WPFExcelReport
     using System.Diagnostics;
     using System.Linq;
     using System.Text;
-    using System.Windows.Controls;
-    using System.Windows.Markup.Localizer;
 
     public class RP02SUMData : BaseFunction
     {
@@ -30,13 +28,11 @@ namespace WPFExcelReport
 
         public DataSet GetABPOS(DataRow dwABPOS)
         {
-            DataSet set = new DataSet();
-            DataSet set2 = new DataSet();
-            DataSet set3 = new DataSet();
-            DataSet dataSet = new DataSet();
+            DataSet dReturn = new DataSet();
+            DataSet dsABPOS = new DataSet();
             try
             {
-                DataTable table = null;
+                DataTable dtABPOS = null;
                 OracleCommand tmpOracleCommand = OracleDB.CreateCommand();
                 tmpOracleCommand.CommandText = "SELECT DISTINCT '' AS FORDERNUM,'' AS VKPAUFNUM,'' AS ARTICLE,VKPAUFKRS,VKPAUFLFD, VKPAUFPOS,VKPNEUDAT,VKPAENDDAT,KDKUNDNA,VKPWUTERM,'5' AS REMAINDAYS, VKPMEEH,VKPMENGE1, VKPLIEFTERM, VKPLIEFTERM AS SALESREPLAY,Round(ABASANZSTK*ABASSTKLG*0.001/0.9144,1) AS ABARESQTY,'0' AS FNVKDIFF,VKPRESERV,VKPZUGET,VKPKDARTNR||VKPKDBEZ||VKPKDFARBNR AS STDBATCHNO,'NO' as Encoded,SUBSTR(SDDATEN,2,10) AS VKPPOSTYP,P.ABPAUFKRS, P.ABPAUFLFD,P.ABPAUFPOS,P.ABPART,ABPERLDAT AS FNAENDDATE,P.ABPVAR,P.ABPFARBE,P.ABPBESCHICH,P.ABPRESMGE,P.ABPSOLLMENGE1 AS FPLANLENG, ABPRESSTK, ABPEALFM AS FACTLENG, P.ABPZUGSTK,ABPLIEFDAT AS FNPENDDATE,'0' AS GMETER,'0' AS FMETER " + " FROM VKPOS K" +
 " LEFT JOIN SDDAT ON VKPMANDANT = SUBSTR(SDKEY,1,2) " +
@@ -50,12 +46,12 @@ namespace WPFExcelReport
 " WHERE VKPSA<>'AJ' AND VKPERL<>'J' " +
 " AND VKPAUFKRS='11' " +
 " ORDER BY VKPAUFKRS,VKPAUFLFD,VKPAUFPOS";
-                set2 = this.Connect2Proxy(tmpOracleCommand);
-                if (set2.Tables.Count > 0)
+                dsABPOS = this.Connect2Proxy(tmpOracleCommand);
+                if (dsABPOS.Tables.Count > 0)
                 {
-                    table = set2.Tables[0];
-                    table.TableName = "ABPOS";
-                    this.SetDefault(table);
+                    dtABPOS = dsABPOS.Tables[0];
+                    dtABPOS.TableName = "ABPOS";
+                    this.SetDefault(dtABPOS);
                     Queue decQueue = new Queue();
 
                     decQueue.Enqueue("FACTLENG");
@@ -63,95 +59,76 @@ namespace WPFExcelReport
                     decQueue.Enqueue("VKPMENGE1");
                     decQueue.Enqueue("VKPRESERV");
                     decQueue.Enqueue("VKPZUGET");
-                    this.DivideBy100(table, decQueue);
+                    this.DivideBy100(dtABPOS, decQueue);
 
-                    string str4 = "";
-                    decimal num6 = 0M;
-                    decimal num8 = 0M;
-                    string str5 = "";
-                    string str6 = "";
-                    string str7 = "";
-                    int num = 0;
-                    int num2 = 0;
-                    int num3 = 0;
-                    string str10 = "";
-                    double num4 = 0.0;
-                    double num5 = 0.0;
-                    double num7 = 0.0;
+                    string sDec = "";
+                    string VKPWUTERM = "";
+                    int year = 0;
+                    int month = 0;
+                    int day = 0;
+                    double VKPMENGE1 = 0.0;
+                    double FACTLENG = 0.0;
                     byte[] bytes;
-                    foreach (DataRow dataRow in table.Rows)
+                    foreach (DataRow dataRow in dtABPOS.Rows)
                     {
-                        str10 = "KDKUNDNA";
-                        bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(dataRow[str10].ToString().Trim());
-                        str4 = Encoding.GetEncoding("gb2312").GetString(bytes);
-                        dataRow[str10] = str4;
+                        bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(dataRow["KDKUNDNA"].ToString().Trim());
+                        sDec = Encoding.GetEncoding("gb2312").GetString(bytes);
+                        dataRow["KDKUNDNA"] = sDec;
 
-                        str10 = "ABPFARBE";
-                        bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(dataRow[str10].ToString().Trim());
-                        str4 = Encoding.GetEncoding("gb2312").GetString(bytes);
-                        dataRow[str10] = str4;
+                        bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(dataRow["ABPFARBE"].ToString().Trim());
+                        sDec = Encoding.GetEncoding("gb2312").GetString(bytes);
+                        dataRow["ABPFARBE"] = sDec;
 
-                        str10 = "VKPPOSTYP";
-                        bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(dataRow[str10].ToString().Trim());
-                        str4 = Encoding.GetEncoding("gb2312").GetString(bytes);
-                        dataRow[str10] = str4;
+                        bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(dataRow["VKPPOSTYP"].ToString().Trim());
+                        sDec = Encoding.GetEncoding("gb2312").GetString(bytes);
+                        dataRow["VKPPOSTYP"] = sDec;
 
-                        str10 = "STDBATCHNO";
-                        bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(dataRow[str10].ToString().Trim());
-                        str4 = Encoding.GetEncoding("gb2312").GetString(bytes);
-                        dataRow[str10] = str4;
+                        bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(dataRow["STDBATCHNO"].ToString().Trim());
+                        sDec = Encoding.GetEncoding("gb2312").GetString(bytes);
+                        dataRow["STDBATCHNO"] = sDec;
 
                         bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(dataRow["ABPBESCHICH"].ToString().Trim());
-                        str4 = Encoding.GetEncoding("gb2312").GetString(bytes);
-                        dataRow["ABPBESCHICH"] = str4;
+                        sDec = Encoding.GetEncoding("gb2312").GetString(bytes);
+                        dataRow["ABPBESCHICH"] = sDec;
 
-                        str7 = dataRow["VKPWUTERM"].ToString().Trim();
+                        VKPWUTERM = dataRow["VKPWUTERM"].ToString().Trim();
 
-                        if (str7 != "0")
+                        if (VKPWUTERM != "0")
                         {
-                            num = Convert.ToInt16(str7.Substring(0, 4));
-                            num2 = Convert.ToInt16(str7.Substring(4, 2));
-                            num3 = Convert.ToInt16(str7.Substring(6, 2));
-                            DateTime time = new DateTime(num, num2, num3);
+                            year = Convert.ToInt16(VKPWUTERM.Substring(0, 4));
+                            month = Convert.ToInt16(VKPWUTERM.Substring(4, 2));
+                            day = Convert.ToInt16(VKPWUTERM.Substring(6, 2));
+                            DateTime time = new DateTime(year, month, day);
                             dataRow["REMAINDAYS"] = Math.Floor(time.Subtract(DateTime.Now).TotalDays).ToString();
                         }
 
-                        num4 = Convert.ToDouble(dataRow["VKPMENGE1"].ToString());
-                        num5 = Convert.ToDouble(dataRow["FACTLENG"].ToString());
-                        if (num5 > 0.0)
+                        VKPMENGE1 = Convert.ToDouble(dataRow["VKPMENGE1"].ToString());
+                        FACTLENG = Convert.ToDouble(dataRow["FACTLENG"].ToString());
+                        if (FACTLENG > 0.0)
                         {
-                            dataRow["FNVKDIFF"] = (num5 / 0.9144) - num4;
+                            dataRow["FNVKDIFF"] = (FACTLENG / 0.9144) - VKPMENGE1;
                         }
-                        DataRow row = dataRow;
-                        string str11 = "FORDERNUM";
-                        string[] strArray1 = new string[] { dataRow["ABPAUFKRS"].ToString(), "-", dataRow["ABPAUFLFD"].ToString(), "-", dataRow["ABPAUFPOS"].ToString(), };
-                        row[str11] = string.Concat(strArray1);
-                        DataRow row2 = dataRow;
-                        string str12 = "VKPAUFNUM";
-                        strArray1 = new string[] { dataRow["VKPAUFKRS"].ToString(), "-", dataRow["VKPAUFLFD"].ToString(), "-", dataRow["VKPAUFPOS"].ToString(), };
-                        row2[str12] = string.Concat(strArray1);
-                        DataRow row3 = dataRow;
-                        string str13 = "ARTICLE";
-                        strArray1 = new string[] { dataRow["ABPART"].ToString().Trim(), "-", dataRow["ABPFARBE"].ToString().Trim(), "-", dataRow["ABPVAR"].ToString().Trim() };
-                        row3[str13] = string.Concat(strArray1);
+                        dataRow["FORDERNUM"] = dataRow["ABPAUFKRS"].ToString() + "-" + dataRow["ABPAUFLFD"].ToString() + "-" + dataRow["ABPAUFPOS"].ToString();
+                        dataRow["VKPAUFNUM"] = dataRow["VKPAUFKRS"].ToString() + "-" + dataRow["VKPAUFLFD"].ToString() + "-" + dataRow["VKPAUFPOS"].ToString();
+                        dataRow["ARTICLE"] = dataRow["ABPART"].ToString().Trim() + "-" + dataRow["ABPFARBE"].ToString().Trim() + "-" + dataRow["ABPVAR"].ToString().Trim();
                     }
-                    set.Merge(set2);
+                    dReturn.Merge(dsABPOS);
                 }
             }
             catch (Exception exception)
             {
                 Tracer.Error(exception.StackTrace, exception);
             }
-            return set;
+            return dReturn;
         }
 
         public void ExploreByWeavingOrder(DataRow dwUIABPOS, DataRow dwABPOS, string OrderNum, ref ArrayList listDIOrder, ref ArrayList listPROrder)
         {
             try
             {
-                BaseFunction function = new AB55AV95Data();
-                function.proxy = this.proxy;
-                function.OracleDB = this.OracleDB;
+                AB55AV95Data func55 = new AB55AV95Data();
+                func55.proxy = this.proxy;
+                func55.OracleDB = this.OracleDB;
                 dwUIABPOS["ABPAUFKRS"] = OrderNum.Substring(0, 2);
                 dwUIABPOS["ABPAUFLFD"] = OrderNum.Substring(3, 6);
                 dwUIABPOS["ABPAUFPOS"] = OrderNum.Substring(10, 3);
@@ -162,12 +139,10 @@ namespace WPFExcelReport
                 
                 dwUIABPOS["ABPART"] = "";
 
-                this.setResult = ((AB55AV95Data)function).GetABPOS(dwUIABPOS);
+                this.setResult = func55.GetABPOS(dwUIABPOS);
 
-                double num = 0.0;
-                double num2 = 0.0;
-                double num3 = 0.0;
-                num2 = Convert.ToDouble(dwABPOS["WFAENDDATE"].ToString());
+                double ZUNEUDAT = 0.0;
+                double WFAENDDATE = Convert.ToDouble(dwABPOS["WFAENDDATE"].ToString());
 
                 string pbOrder = "";
                 string op = "";
@@ -180,10 +155,9 @@ namespace WPFExcelReport
                 {
                     op = dr["ABPAUFART"].ToString().Trim();
                     currFactoryName = dr["WPRODUCER"].ToString().Trim();
-                    string str2 = dr["ABPERLKZ"].ToString();
-                    string str3 = dr["ABFKENNUNG"].ToString().Trim();
-                    string str4 = dr["ABFISTARTDAT"].ToString().Trim();
-                    string str5 = dr["ABFIENDDAT"].ToString().Trim();
+                    string ABPERLKZ = dr["ABPERLKZ"].ToString();
+                    string ABFISTARTDAT = dr["ABFISTARTDAT"].ToString().Trim();
+                    string ABFIENDDAT = dr["ABFIENDDAT"].ToString().Trim();
 
                     wbOrder = OrderNum;
 
@@ -209,9 +183,9 @@ namespace WPFExcelReport
                     }
                     else
                     {
-                        foreach (WVFactory fackto3 in DIExistList)
+                        foreach (WVFactory factory in DIExistList)
                         {
-                            wvOrder = fackto3;
+                            wvOrder = factory;
                         }
                     }
 
@@ -227,41 +201,41 @@ namespace WPFExcelReport
 
                     if (op == "PR")
                     {
-                        if (str2 == "J")
+                        if (ABPERLKZ == "J")
                         {
                             wvOrder.PBFinished++;
                         }
 
-                        if (str2 == " ")
+                        if (ABPERLKZ == " ")
                         {
                             wvOrder.PBPlan++;
                         }
 
-                        if (str4 != "0")
+                        if (ABFISTARTDAT != "0")
                         {
                             wvOrder.PBRunning++;
                             wvOrder.PBPlan--;
                         }
 
-                        if (str5 != "0")
+                        if (ABFIENDDAT != "0")
                         {
                             wvOrder.PBRunning--;
                         }
                     }
 
-                    DataSet set = ((AB55AV95Data)function).GetMATYARNINFO(dwUIABPOS, dwABPOS);
+                    DataSet set = func55.GetMATYARNINFO(dwUIABPOS, dwABPOS);
                     foreach (DataRow dr2 in set.Tables["GAAUF"].Rows)
                     {
-                        num = Convert.ToDouble(dr2["ZUNEUDAT"].ToString());
-                        if (num2 < num)
+                        ZUNEUDAT = Convert.ToDouble(dr2["ZUNEUDAT"].ToString());
+                        if (WFAENDDATE < ZUNEUDAT)
                         {
-                            num2 = num;
+                            WFAENDDATE = ZUNEUDAT;
                         }
                     }
 
                     wvOrder.WEFTYARNSTATUS = dwABPOS["WEFTYARNSTATUS"].ToString();
                 }
-                dwABPOS["WFAENDDATE"] = num2;
+                dwABPOS["WFAENDDATE"] = WFAENDDATE;
             }
             catch (Exception exception)
             {
@@ -286,11 +260,8 @@ namespace WPFExcelReport
             DataRow dwUIABPOS = dwABPOS.Table.Clone().NewRow();
             DataRow drABPOS = dwABPOS.Table.Clone().NewRow();
             drABPOS.ItemArray = dwABPOS.ItemArray;
-            DataSet set = new DataSet();
             this.ABPOS = drABPOS["ABPAUFKRS"].ToString() + "." + drABPOS["ABPAUFLFD"].ToString() + "." + drABPOS["ABPAUFPOS"].ToString();
             this.Name = this.ABPOS;
-            double num = 0.0;
-            double num2 = 0.0;
             Tracer.Verbose(this.ThreadID.ToString(), "查询开始:[" + this.ThreadID.ToString() + "] :" + this.ABPOS);
             try
             {
@@ -330,35 +301,34 @@ namespace WPFExcelReport
             {
                 try
                 {
-                    DataRow row2 = this.tablePBOrder.NewRow();
-                    foreach (WVFactory fackto2 in this.listWVOrder)
+                    foreach (WVFactory factory in this.listWVOrder)
                     {
-                        row2 = this.tablePBOrder.NewRow();
-                        row2["VKPAUFNUM"] = fackto2.VKPAUFNUM;
-                        row2["KDKUNDNA"] = fackto2.KDKUNDNA;
-                        row2["VKPWUTERM"] = fackto2.VKPWUTERM;
-                        row2["STDBATCHNO"] = fackto2.STDBATCHNO;
-                        row2["ARTICLE"] = fackto2.ARTICLE;
-                        row2["SBEAMLENG"] = fackto2.SBEAMLENG;
-                        row2["SBEAMNO"] = fackto2.SBEAMNO;
-                        row2["WEFTYARNSTATUS"] = fackto2.WEFTYARNSTATUS;
-                        row2["WBOrder"] = fackto2.WBOrder;
-                        row2["WBFactoryName"] = fackto2.WBFactoryName;
-                        row2["PBFactoryName"] = fackto2.PBFactoryName;
-                        row2["PBRunning"] = fackto2.PBRunning;
-                        row2["PBFinished"] = fackto2.PBFinished;
-                        row2["PBWaiting"] = fackto2.PBWaiting;
-                        row2["PBPlan"] = fackto2.PBPlan;
-                        this.tablePBOrder.Rows.Add(row2);
+                        DataRow drPBOrder = this.tablePBOrder.NewRow();
+                        drPBOrder["VKPAUFNUM"] = factory.VKPAUFNUM;
+                        drPBOrder["KDKUNDNA"] = factory.KDKUNDNA;
+                        drPBOrder["VKPWUTERM"] = factory.VKPWUTERM;
+                        drPBOrder["STDBATCHNO"] = factory.STDBATCHNO;
+                        drPBOrder["ARTICLE"] = factory.ARTICLE;
+                        drPBOrder["SBEAMLENG"] = factory.SBEAMLENG;
+                        drPBOrder["SBEAMNO"] = factory.SBEAMNO;
+                        drPBOrder["WEFTYARNSTATUS"] = factory.WEFTYARNSTATUS;
+                        drPBOrder["WBOrder"] = factory.WBOrder;
+                        drPBOrder["WBFactoryName"] = factory.WBFactoryName;
+                        drPBOrder["PBFactoryName"] = factory.PBFactoryName;
+                        drPBOrder["PBRunning"] = factory.PBRunning;
+                        drPBOrder["PBFinished"] = factory.PBFinished;
+                        drPBOrder["PBWaiting"] = factory.PBWaiting;
+                        drPBOrder["PBPlan"] = factory.PBPlan;
+                        this.tablePBOrder.Rows.Add(drPBOrder);
                     }
-                    decimal num3 = Convert.ToDecimal(drABPOS["GMETER"].ToString());
-                    decimal num4 = Convert.ToDecimal(drABPOS["FMETER"].ToString());
-                    decimal num5 = 0M;
-                    if (num4 > 0M)
+                    decimal GMETER = Convert.ToDecimal(drABPOS["GMETER"].ToString());
+                    decimal FMETER = Convert.ToDecimal(drABPOS["FMETER"].ToString());
+                    decimal FGWASTAGE = 0M;
+                    if (FMETER > 0M)
                     {
-                        num5 = Math.Round(100M * num3 / num4, 2);
+                        FGWASTAGE = Math.Round(100M * GMETER / FMETER, 2);
                     }
-                    drABPOS["FGWASTAGE"] = num5;
+                    drABPOS["FGWASTAGE"] = FGWASTAGE;
                     dwABPOS.ItemArray = drABPOS.ItemArray;
                     if (dwABPOS["GWBORDER"].ToString().Trim() == "")
                     {
