@@ -131,9 +131,9 @@ namespace WPFExcelReport
                 dwUIABPOS["ABPAUFPOS"] = "";
                 if (_CPOS.Trim().Length > 0) dwUIABPOS["ABPAUFPOS"] = m_Data.Right("000" + _CPOS, 3);
                 dwUIABPOS["ABPZUGET"] = "0";
-                dwUIABPOS["ABPART"] = this.txtArticle.Text.ToString().Trim();
-                string _dateBegin = this.gsendstartdate.Text.ToString().Trim();
-                string _dateEnd = this.gsendenddate.Text.ToString().Trim();
+                dwUIABPOS["ABPART"] = this.txtArticle.Text.Trim();
+                string _dateBegin = this.gsendstartdate.Text.Trim();
+                string _dateEnd = this.gsendenddate.Text.Trim();
                 if (_dateBegin == "")
                 {
                     _dateBegin = "20000101";
@@ -253,8 +253,7 @@ namespace WPFExcelReport
             try
             {
                 //自动生成EXCEL，保存路径由报表设计界面决定
-                string printType = "JustExcel";
-                this.GenerateReport(printType);
+                this.GenerateReport("JustExcel");
 
             }
             catch (Exception ex)
@@ -267,16 +266,14 @@ namespace WPFExcelReport
         /// </summary>
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            string printType = "DirectPrint";
-            this.GenerateReport(printType);
+            this.GenerateReport("DirectPrint");
         }
         /// <summary>
         /// 3）“打印预览”功能为自动启动EXCEL并打开生成的报表文件供用户预览、修改和打印
         /// </summary>
         private void btnPrintPreview_Click(object sender, RoutedEventArgs e)
         {
-            string printType = "OpenExcel";
-            this.GenerateReport(printType);
+            this.GenerateReport("OpenExcel");
         }
         /// <summary>
         /// 统一输出方式调取
