@@ -452,8 +452,8 @@ namespace WPFExcelReport
                 OracleCommand cmdSQL = OracleDB.CreateCommand();
                 cmdSQL.CommandText = "SELECT DISTINCT BMBEM,BMSOLLLG, BMSOLLVLG,BMBAUMKRS,BMBAUMLFD FROM BABST M,BABEW W "
                     + " WHERE BMAUFKRS=BBAUFKRS AND BMAUFLFD=BBAUFLFD AND BMAUFPOS=BBAUFPOS "
-                    + " AND BMAUFKRS=:BMARFKRS AND BMAUFLFD=:BMAUFLFD AND BMAUFPOS=:BMAUFPOS";
-                cmdSQL.Parameters.Add("BMARFKRS", OracleType.NVarChar).Value = dwUIABPOS["ABPAUFKRS"].ToString();
+                    + " AND BMAUFKRS=:BMAUFKRS AND BMAUFLFD=:BMAUFLFD AND BMAUFPOS=:BMAUFPOS";
+                cmdSQL.Parameters.Add("BMAUFKRS", OracleType.NVarChar).Value = dwUIABPOS["ABPAUFKRS"].ToString();
                 cmdSQL.Parameters.Add("BMAUFLFD", OracleType.NVarChar).Value = dwUIABPOS["ABPAUFLFD"].ToString();
                 cmdSQL.Parameters.Add("BMAUFPOS", OracleType.NVarChar).Value = dwUIABPOS["ABPAUFPOS"].ToString();
 

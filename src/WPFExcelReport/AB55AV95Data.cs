@@ -128,7 +128,7 @@ namespace WPFExcelReport
 
         #region public DataSet LoadABPOS(DataRow dwABPOS)
         /// <summary>
-        /// Transform2
+        /// 按DI订单读取其下的PR订单
         /// </summary>
         /// <param name="dwABPOS"></param>
         /// <returns></returns>
